@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Windows;
 using Microsoft.Phone.Tasks;
 
 namespace BrendanGrant.WP7.Common.AboutPage
@@ -7,14 +8,13 @@ namespace BrendanGrant.WP7.Common.AboutPage
     public class AboutCommon
     {
         /// <summary>
-        /// Get Executing Assembles version number
+        /// Get the app's version number
         /// </summary>
-        /// <returns>Executing Assembles version number</returns>
+        /// <returns>The version number of the app's assembly</returns>
         internal static string GetVersion()
         {
-            // Reads the version of the assembly this code is compiled into, so the number shown
-            // belongs to that assembly.
-            Assembly parentApp = Assembly.GetExecutingAssembly();
+            // Reads the assembly of the running app, as LoadXaml does, not this library's.
+            Assembly parentApp = Application.Current.GetType().Assembly;
             var appPackage = new AssemblyName(parentApp.FullName);
             Version appVersion = appPackage.Version;
             return appVersion.ToString();

@@ -52,9 +52,6 @@ namespace BrendanGrant.WP7.Common.AboutPage
           
             feedbackTextBlock.Text = string.Format(AboutResourcesTemplates.FeedbackTemplate, 
                                                   AboutResources.AppFeedbackEmail);
-           
-            // Replaces the formatted text set just above, so only the bare address is shown.
-            feedbackTextBlock.Text = AboutResources.AppFeedbackEmail;
 
             // The click handlers read the address from Tag.
             feedbackTextBlock.Tag = AboutResources.AppFeedbackEmail;
