@@ -127,10 +127,12 @@ namespace System.Windows.Threading
     public sealed class Dispatcher
     {
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly Thread thread;
 
         internal Dispatcher()
         {
-            new Thread(Run) { IsBackground = true, Name = "UI" }.Start();
+            thread = new Thread(Run) { IsBackground = true, Name = "UI" };
+            thread.Start();
         }
 
         public void BeginInvoke(Action a)
@@ -140,10 +142,15 @@ namespace System.Windows.Threading
 
         /// <summary>
         /// For the host: runs action on the UI thread and waits for it; its exception is thrown
-        /// here.
+        /// here. On the UI thread itself it runs at once.
         /// </summary>
         internal void Invoke(Action action)
         {
+            if (Thread.CurrentThread == thread)
+            {
+                action();
+                return;
+            }
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
@@ -179,7 +186,7 @@ namespace System.Windows.Threading
                 {
                     if (Application.Current == null || !Application.Current.OnUnhandledException(ex))
                     {
-                        Console.WriteLine("[unhandled exception, the app ends] " + ex);
+                        Console.Error.WriteLine("[unhandled exception, the app ends] " + ex);
                         Environment.Exit(1);
                     }
                 }
