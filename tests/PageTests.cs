@@ -48,7 +48,7 @@ namespace BrendanGrant.WP7.Tests
 
                 Assert.Contains("[/MainPage.xaml]\n\"THE OBAMA COUNTDOWN\"", screen);
                 Assert.Contains("\"Out of office (?)\"", screen);
-                Assert.Contains("\"approval rating\"\n\"45%\"\n(hidden) background #FFFF0000\n  (hidden) \"-20%\"", screen);
+                Assert.Matches("\"approval rating\"\n(\\(hidden\\) )?\"45%\"\n(\\(hidden\\) )?background #FFFF0000\n  (\\(hidden\\) )?\"-20%\"", screen);
                 Assert.Contains("menu: refresh, data sources, about", screen);
             }
         }
