@@ -7,6 +7,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows;
 using BrendanGrant.WP7.TheObamaCountdown;
 using Microsoft.Phone.Shell;
 using Xunit;
@@ -62,6 +63,35 @@ namespace BrendanGrant.WP7.Tests
             finally
             {
                 phone.Ui(() => App.ObjectModel.PropertyChanged -= record);
+                phone.RestorePages();
+                phone.Menu("refresh");
+                phone.WaitForCanonicalFigures();
+            }
+        }
+
+        [Fact]
+        public void Refresh_ReadsTheDotDecimalFiguresAndAShortDateInACommaDecimalRegion()
+        {
+            var errors = new List<Exception>();
+            EventHandler<ApplicationUnhandledExceptionEventArgs> record = (sender, e) => { errors.Add(e.ExceptionObject); e.Handled = true; };
+            CultureInfo region = phone.Ui(() => CultureInfo.CurrentCulture), german = new CultureInfo("de-DE");
+            phone.Ui(() => { App.Current.UnhandledException += record; CultureInfo.CurrentCulture = german; });
+            phone.EditPage("www.treasurydirect.gov", "<td>12/11/2026</td>", "<td>1/5/2026</td>");
+            try
+            {
+                int mark = phone.Output.Length;
+                phone.Menu("refresh");
+                phone.WaitForRequests(mark, 4);
+                Assert.Empty(phone.Ui(() => errors.ToArray()));
+                Assert.Equal(new DateTime(2026, 1, 5), App.ObjectModel.NationalDebtLastDate);
+                Assert.Equal("+ $1,21", App.ObjectModel.GasPricesDelta);
+                Assert.Equal("-3,2%", App.ObjectModel.UnemploymentRateDelta);
+                double expected = 38412705118263.51 + DateTime.Now.Subtract(new DateTime(2026, 1, 5)).TotalSeconds * 39314.98;
+                phone.WaitFor(() => Math.Abs(double.Parse(App.ObjectModel.NationalDebt.TrimStart('$'), german) - expected) < 1e6);
+            }
+            finally
+            {
+                phone.Ui(() => { App.Current.UnhandledException -= record; CultureInfo.CurrentCulture = region; });
                 phone.RestorePages();
                 phone.Menu("refresh");
                 phone.WaitForCanonicalFigures();

@@ -100,12 +100,13 @@ namespace BrendanGrant.WP7.TheObamaCountdown
 		}
 		
 		/// <summary>
-		/// Throws on text double.Parse cannot read; the parsed figure becomes the base that
+		/// Reads the feed's dot-decimal figure whatever the phone's region, and throws on text
+		/// double.Parse cannot read; the parsed figure becomes the base that
 		/// CalculateCurrentDebt extrapolates from.
 		/// </summary>
 		internal void SetNationalDebt(string innerValue)
 		{
-			this.baseDebt = double.Parse(innerValue);
+			this.baseDebt = double.Parse(innerValue, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private DateTime nationalDebtLastDate;

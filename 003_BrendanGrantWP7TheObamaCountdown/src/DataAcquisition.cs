@@ -254,9 +254,10 @@ namespace BrendanGrant.WP7.TheObamaCountdown
                 }
                 else if (item.Name == CountdownObjectModel.DataPointNames.NationalDebtLastDate)
                 {
-                    // Throws FormatException unless the cell is exactly MM/dd/yyyy, and nothing in
-                    // this method catches it.
-                    countdownObjectModel.NationalDebtLastDate = DateTime.ParseExact(innerValue, "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    // Reads the cell month first, with or without leading zeros. Throws
+                    // FormatException on a cell that holds no date, and nothing in this method
+                    // catches it.
+                    countdownObjectModel.NationalDebtLastDate = DateTime.Parse(innerValue, System.Globalization.CultureInfo.InvariantCulture);
                     refreshedItems.Add(CountdownObjectModel.DataPointNames.NationalDebtLastDate);
                 }
 
@@ -281,10 +282,10 @@ namespace BrendanGrant.WP7.TheObamaCountdown
         {
             double doubleValue;
             string sign = String.Empty;
-            // Strips currency and percent signs so "$3.579" and "9.1%" parse. Parsing uses the
-            // current culture.
+            // Strips currency and percent signs so "$3.579" and "9.1%" parse. The feeds are
+            // dot-decimal, so parsing uses the invariant culture.
             innerValue = innerValue.Trim(new char[] { '$', '%' });
-            if (double.TryParse(innerValue, out doubleValue))
+            if (double.TryParse(innerValue, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out doubleValue))
             {
                 double delta = doubleValue - originalValue;
 
