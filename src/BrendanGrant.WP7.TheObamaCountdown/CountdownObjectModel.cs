@@ -218,7 +218,7 @@ namespace BrendanGrant.WP7.TheObamaCountdown
 				if (golfRounds != value)
 				{
 					golfRounds = value;
-					this.OnNotifyPropertyChanged("GolfRounds");
+					this.OnNotifyPropertyChanged(DataPointNames.GolfRounds);
 				}
 			}
 		}
@@ -232,7 +232,7 @@ namespace BrendanGrant.WP7.TheObamaCountdown
 				if (golfRoundsDelta != value)
 				{
 					golfRoundsDelta = value;
-					this.OnNotifyPropertyChanged("GolfRoundsDelta");
+					this.OnNotifyPropertyChanged(DataPointNames.GolfRoundsDelta);
 				}
 			}
 		}
@@ -330,12 +330,12 @@ namespace BrendanGrant.WP7.TheObamaCountdown
 
 				var newDebt = baseDebt + (diff.TotalSeconds * debtPerSecond);
 
-				this.NationalDebt = (baseDebt + (diff.TotalSeconds * debtPerSecond)).ToString("$###,###,000,000,000.00");
+				this.NationalDebt = newDebt.ToString("$###,###,000,000,000.00");
 
 				var debtDeltaSign = String.Empty;
-				// Delta is measured against a fixed reference amount; only a positive delta gets
-				// an explicit "+ " prefix.
-				var debtDelta = newDebt - 10626877048913.08;
+				// Delta is measured against the debt at the start of the term; only a positive
+				// delta gets an explicit "+ " prefix.
+				var debtDelta = newDebt - DataAcquisition.InitalValues.Debt;
 				var debtDeltaValue = debtDelta.ToString("$###,###,###,###,###,###.00");
 				if (debtDelta > 0)
 				{ 
