@@ -42,8 +42,7 @@ namespace BrendanGrant.WP7.TheObamaCountdown {
         internal static DataSource[] DeserializeList(string fileContent) {
             XmlSerializer serializer = new XmlSerializer(typeof(DataSource[]));
             StringReader stringReader = new StringReader(fileContent);
-            DataSource[] dataSources = (DataSource[])serializer.Deserialize(stringReader);
-            return dataSources;
+            return (DataSource[])serializer.Deserialize(stringReader);
         }
 
         /// <summary>

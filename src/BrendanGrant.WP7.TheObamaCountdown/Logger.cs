@@ -3,7 +3,7 @@ using System.IO.IsolatedStorage;
 
 namespace BrendanGrant.WP7.TheObamaCountdown {
     public static class Logger {
-        #region Logging...only committing to calls that exist
+        #region Logging
         /// <summary>
         /// vals must match the placeholders in p, or string.Format throws FormatException.
         /// </summary>

@@ -28,8 +28,7 @@ namespace BrendanGrant.WP7.TheObamaCountdown {
             if (value == null) {
                 return defaultBrush;
             }
-            string temp = value.ToString();
-            if (temp.StartsWith(IsBad)) {
+            if (value.ToString().StartsWith(IsBad)) {
                 return this.badBrush;
             }
             return this.goodBrush;

@@ -31,8 +31,7 @@ namespace BrendanGrant.WP7.TheObamaCountdown {
             // Asking for more segments than exist returns the whole path.
             desiredParts = desiredParts > parts.Length ? parts.Length : desiredParts;      //guard more parts than avail
 
-            string trimmed = string.Join("/", parts, 0, desiredParts);
-            return trimmed;
+            return string.Join("/", parts, 0, desiredParts);
         }
     }
 }
